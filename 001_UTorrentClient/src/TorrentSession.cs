@@ -581,9 +581,8 @@ namespace UTorrentClient
         public void CallUTorrent( String request, 
                                   CallBackResponse callback )
         {
-            // The whole query is escaped together, so a request must not already be escaped or its
-            // percent signs are encoded again.
-            request = Uri.EscapeUriString(request);
+            // Callers escape their own values (SetLabel escapes the label), so the request is sent
+            // as it is and no percent sign is encoded twice.
             string fullAddress = "http://{0}:{1}/gui/?token={2}&{3}";
             string finalAddress =
                 string.Format(fullAddress, _host, _port, _token, request);
