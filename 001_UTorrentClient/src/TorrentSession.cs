@@ -290,6 +290,8 @@ namespace UTorrentClient
             // Cleared outside the try so a throw in Abort still leaves no request behind.
             _logonWebRequest = null;
             ConnectionStatus = ConnectionStatus.Unconnected;
+            // The lists are cleared below, so the next poll must ask for the whole list again.
+            _lastCache = String.Empty;
 
             // A copy is walked because label lists are removed from TorrentLists inside the loop.
             foreach (TorrentList l in TorrentLists.ToList())

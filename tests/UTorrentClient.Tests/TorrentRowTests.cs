@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using UTorrentClient;
 using Xunit;
@@ -6,6 +7,13 @@ namespace UTorrentClient.Tests
 {
     public class TorrentRowTests
     {
+        private static Torrent Row(long status, long progress)
+        {
+            var row = (JavaScriptArray)JavaScriptConvert.DeserializeObject(
+                "[\"H\", " + status + ", \"n\", 1, " + progress + ", 0, 0, 0, 0, 0, -1, \"\", 0, 0, 0, 0, 0, 1, 0]");
+            return new Torrent(row, null);
+        }
+
         [Fact]
         public void RowFromJsonGivesDisplayValues()
         {
@@ -18,6 +26,44 @@ namespace UTorrentClient.Tests
             Assert.Equal(45.5, torrent.DisplayProgress);
             Assert.Equal("1.5Gb", torrent.DisplaySize);
             Assert.Equal("1h 2m", torrent.DisplayETA);
+        }
+
+        [Theory]
+        [InlineData(1 | 32 | 64, 500, DisplayTorrentStatus.Paused)]
+        [InlineData(1 | 64, 500, DisplayTorrentStatus.Downloading)]
+        [InlineData(1, 500, DisplayTorrentStatus.DownloadingForced)]
+        [InlineData(1 | 64, 1000, DisplayTorrentStatus.Seeding)]
+        [InlineData(1, 1000, DisplayTorrentStatus.SeedingForced)]
+        [InlineData(2 | 16, 500, DisplayTorrentStatus.Checking)]
+        [InlineData(16, 500, DisplayTorrentStatus.Error)]
+        [InlineData(64, 500, DisplayTorrentStatus.QueuedDownload)]
+        [InlineData(64, 1000, DisplayTorrentStatus.QueuedSeed)]
+        [InlineData(8, 1000, DisplayTorrentStatus.Finished)]
+        [InlineData(8, 999, DisplayTorrentStatus.Stopped)]
+        public void StatusFlagsGiveOneDisplayStatus(long status, long progress, DisplayTorrentStatus expected)
+        {
+            Assert.Equal(expected, Row(status, progress).DisplayStatus);
+        }
+
+        [Theory]
+        [InlineData(1024L, "1024b")]
+        [InlineData(1536L, "2Kb")]
+        [InlineData(1572864L, "2Mb")]
+        [InlineData(3221225472L, "3Gb")]
+        [InlineData(1649267441664L, "1.5Tb")]
+        public void SizesStepBy1024(long size, string expected)
+        {
+            Assert.Equal(expected, DisplayFunctions.FormatSize(size));
+        }
+
+        [Theory]
+        [InlineData(93900, "1d 2h")]
+        [InlineData(3720, "1h 2m")]
+        [InlineData(125, "2m 5s")]
+        [InlineData(5, "5s")]
+        public void TimeSpansShowTheTwoLargestParts(int seconds, string expected)
+        {
+            Assert.Equal(expected, DisplayFunctions.FormatTimeSpan(TimeSpan.FromSeconds(seconds)));
         }
     }
 }
