@@ -237,7 +237,7 @@ namespace uView
           AppSettings.HaveConnectedWithCurrentSettings = true;
       }
 
-      else if (uView.App.TorrentSession.ConnectionStatus == ConnectionStatus.FatallyDisconnected)
+      else if (uView.App.TorrentSession.ConnectionStatus == ConnectionStatus.InitialConnectionFailed)
       {
         // Only a fatal disconnect warns the user; other failures stay silent. If these settings
         // have worked before, only the network is blamed; otherwise the settings are also blamed.

@@ -37,7 +37,7 @@ namespace uView
 
             if (_isEdit)
             {
-                this.NavigationService.Navigate(new Uri("/EditFavorite.xaml?Id=" + selectedItem.Id.ToString(), UriKind.Relative));
+                this.NavigationService.Navigate(new Uri("/EditFavoritePage.xaml?Id=" + selectedItem.Id.ToString(), UriKind.Relative));
             }
             else
             {

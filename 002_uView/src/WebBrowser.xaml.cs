@@ -341,7 +341,7 @@ namespace uView
 
         private void AddFavouriteAppButton_Click(object sender, EventArgs e)
         {
-            string url = "/EditFavorite.xaml?isNew=true&name={0}&url={1}";
+            string url = "/EditFavoritePage.xaml?isNew=true&name={0}&url={1}";
 
             string uri = string.Format(url, GetTitle(), webBrowser.Source);
 
@@ -374,7 +374,7 @@ namespace uView
 
         private void AddFavoriteMenuItem_Click(object sender, EventArgs e)
         {
-            string url = "/EditFavorite.xaml?isNew=true&name={0}&url={1}";
+            string url = "/EditFavoritePage.xaml?isNew=true&name={0}&url={1}";
 
             this.NavigationService.Navigate(new Uri(string.Format(url, GetTitle(), webBrowser.Source), UriKind.Relative));
         }

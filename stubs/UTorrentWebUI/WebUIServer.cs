@@ -142,6 +142,7 @@ namespace UTorrentWebUI
                     reply = "not found";
                 }
 
+                Console.WriteLine("[WebUI] {0} {1}", response.StatusCode, request.Url.PathAndQuery);
                 byte[] body = Encoding.UTF8.GetBytes(reply);
                 response.OutputStream.Write(body, 0, body.Length);
             }

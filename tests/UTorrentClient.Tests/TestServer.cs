@@ -29,7 +29,7 @@ namespace UTorrentClient.Tests
         public readonly List<TorrentSession.RequestCompletedEventArgs> Completed = new List<TorrentSession.RequestCompletedEventArgs>();
         public readonly int Port = FreePort();
 
-        public TestServer(string password = "secret")
+        public TestServer(string password = "secret", bool logon = true)
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, Torrents);
@@ -38,7 +38,8 @@ namespace UTorrentClient.Tests
             File.Delete(file);
 
             Session.RequestCompleted += (s, e) => { lock (Completed) Completed.Add(e); };
-            Session.Logon("127.0.0.1", (short)Port, "admin", password);
+            if (logon)
+                Session.Logon("127.0.0.1", (short)Port, "admin", password);
         }
 
         /// <summary>

@@ -33,10 +33,10 @@ namespace uView.Converters
 				case ConnectionStatus.Connected:
 					title += " - connected";
 					break;
-				case ConnectionStatus.Disconnected:
+				case ConnectionStatus.TemporarilyDisconnected:
 					title += " - DISCONNECTED";
 					break;
-				case ConnectionStatus.Error:
+				case ConnectionStatus.InitialConnectionFailed:
 					title += " - unable to connect";
 					break;
 			}

@@ -22,17 +22,17 @@ namespace uView.Converters
 			{
 				// Forced and normal states share one icon; only queued states get their own.
 				case DisplayTorrentStatus.Downloading:
-				case DisplayTorrentStatus.ForcedDownloading:
+				case DisplayTorrentStatus.DownloadingForced:
 					path += "Download.png";
 					break;
 				case DisplayTorrentStatus.QueuedDownload:
 					path += "QueuedDownload.png";
 					break;
 				case DisplayTorrentStatus.Seeding:
-				case DisplayTorrentStatus.ForcedSeeding:
+				case DisplayTorrentStatus.SeedingForced:
 					path += "Upload.png";
 					break;
-				case DisplayTorrentStatus.QueuedUpload:
+				case DisplayTorrentStatus.QueuedSeed:
 					path += "QueuedUpload.png";
 					break;
 				case DisplayTorrentStatus.Checking:

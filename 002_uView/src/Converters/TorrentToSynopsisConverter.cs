@@ -25,13 +25,13 @@ namespace uView.Converters
 			switch (torrent.DisplayStatus)
 			{
 				case DisplayTorrentStatus.Downloading:
-				case DisplayTorrentStatus.ForcedDownloading:
+				case DisplayTorrentStatus.DownloadingForced:
 				case DisplayTorrentStatus.QueuedDownload:
 					synopsis = "ETA: " + torrent.DisplayETA + "  DL: " + torrent.DisplayDownloadSpeed + "  Seeds: " + torrent.DisplaySeeds;
 					break;
 				case DisplayTorrentStatus.Seeding:
-				case DisplayTorrentStatus.ForcedSeeding:
-				case DisplayTorrentStatus.QueuedUpload:
+				case DisplayTorrentStatus.SeedingForced:
+				case DisplayTorrentStatus.QueuedSeed:
 					// Ratio is formatted to two decimals, e.g. 1.5 shows as "1.50".
 					synopsis = "Ratio: " + torrent.DisplayRatio.ToString("0.00") + "  UL: " + torrent.DisplayUploadSpeed + "  Peers: " + torrent.DisplayPeers;
 					break;
