@@ -222,12 +222,14 @@ namespace uView
 
                 HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(r);
 
-                // Only the headers are needed, so the response is closed before the body is read.
+                // Only the headers are needed, so the response is closed before the body is read;
+                // the content type is taken first, as a closed response gives none.
+                string contentType = response.ContentType;
                 response.Close();
 
                 // The match is exact, so a content type carrying parameters is not treated as a
                 // torrent.
-                if (response.ContentType == "application/x-bittorrent")
+                if (contentType == "application/x-bittorrent")
                 {
                     Dispatcher.BeginInvoke(() => { AddTorrent(request.RequestUri); });
                 }

@@ -112,18 +112,23 @@ namespace uView.Tests
         }
 
         [Fact]
-        public void SettingsAndFavoritesPersist()
+        public void SettingsAndFavoritesPersistAcrossRuns()
         {
-            using (var phone = new Phone())
+            string folder = Path.Combine(Path.GetTempPath(), "uView.Tests." + Guid.NewGuid().ToString("N"));
+            Phone.Run(() =>
             {
-                Assert.Equal("Clearbits", Phone.Run(() => AppSettings.Favorites.Single(f => f.IsHomePage).Name));
-                Assert.Equal(6, AppSettings.Favorites.Count);
-                var saved = JObject.Parse(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("PHONE_ISOLATED_STORAGE"), "settings.json")));
-                Assert.Equal(phone.Web.Port, (int)saved["Port"]["value"]);
-                Assert.StartsWith("System.Int16", (string)saved["Port"]["type"]);
-                Assert.Equal("127.0.0.1", (string)saved["Host"]["value"]);
-                Assert.Equal(AppSettings.Favorites[1].Id, (Guid)saved["Favorites"]["value"][1]["Id"]);
-            }
+                Phone.Restart(folder);
+                Assert.Equal("Clearbits", AppSettings.Favorites.Single(f => f.IsHomePage).Name);
+                var favorites = AppSettings.Favorites.Select(f => f.Id + f.Name + f.Url).ToList();
+                AppSettings.Host = "myhost";
+                AppSettings.Port = 8080;
+
+                Phone.Restart(folder);
+                Assert.Equal(favorites, AppSettings.Favorites.Select(f => f.Id + f.Name + f.Url));
+                Assert.Equal(new object[] { "myhost", (short?)8080, false }, new object[] { AppSettings.Host, AppSettings.Port, AppSettings.HaveConnectedWithCurrentSettings });
+            });
+            var saved = JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")));
+            Assert.StartsWith("System.Int16", (string)saved["Port"]["type"]);
         }
 
         [Fact]

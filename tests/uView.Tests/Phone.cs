@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -22,6 +23,7 @@ namespace uView.Tests
     public sealed class Phone : IDisposable
     {
         private static readonly StringWriter Output = new StringWriter();
+        private static readonly TextWriter Writer = TextWriter.Synchronized(Output);
         private readonly int _outputStart;
 
         public readonly TestServer Web = new TestServer(logon: false);
@@ -32,7 +34,7 @@ namespace uView.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "uView.Tests." + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", folder);
-            Console.SetOut(TextWriter.Synchronized(Output));
+            Console.SetOut(Writer);
         }
 
         /// <summary>
@@ -40,7 +42,7 @@ namespace uView.Tests
         /// </summary>
         public Phone(string host = "127.0.0.1", string password = "secret", bool trial = true)
         {
-            _outputStart = Output.ToString().Length;
+            lock (Writer) _outputStart = Output.ToString().Length;
             Run(() =>
             {
                 AppSettings.Host = host;
@@ -60,6 +62,18 @@ namespace uView.Tests
             typeof(AppSettings).GetField("_cachedIsTrial", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
+        /// <summary>
+        /// Starts over as a new run of the app would, with its storage in the folder.
+        /// </summary>
+        public static void Restart(string folder)
+        {
+            var flags = BindingFlags.NonPublic | BindingFlags.Static;
+            Environment.SetEnvironmentVariable("PHONE_ISOLATED_STORAGE", folder);
+            typeof(IsolatedStorageSettings).GetField("_applicationSettings", flags).SetValue(null, null);
+            typeof(AppSettings).GetField("isolatedStore", flags).SetValue(null, IsolatedStorageSettings.ApplicationSettings);
+            typeof(AppSettings).GetField("_favorites", flags).SetValue(null, null);
+        }
+
         public static T Run<T>(Func<T> work)
         {
             return Deployment.Current.Dispatcher.Invoke(work);
@@ -71,16 +85,17 @@ namespace uView.Tests
         }
 
         /// <summary>
-        /// The page shown once all queued navigation has run.
+        /// Waits for a page of the type to be shown.
         /// </summary>
         public T Page<T>() where T : PhoneApplicationPage
         {
-            return Assert.IsType<T>(Run(() => App.RootFrame.Content));
+            WaitFor(() => App.RootFrame.Content is T);
+            return (T)Run(() => App.RootFrame.Content);
         }
 
         public string Shown
         {
-            get { return Output.ToString().Substring(_outputStart); }
+            get { lock (Writer) return Output.ToString().Substring(_outputStart); }
         }
 
         /// <summary>
