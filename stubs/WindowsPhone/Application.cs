@@ -17,7 +17,6 @@ namespace System.Windows
         }
 
         public Exception ExceptionObject { get; set; }
-        public bool Handled { get; set; }
     }
 
     /// <summary>
@@ -36,11 +35,6 @@ namespace System.Windows
         public void Add(object key, object value)
         {
             _items.Add(key, value);
-        }
-
-        internal IEnumerable<KeyValuePair<object, object>> Items
-        {
-            get { return _items; }
         }
     }
 

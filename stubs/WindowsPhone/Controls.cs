@@ -68,7 +68,6 @@ namespace System.Windows
     public class UIElement : DependencyObject
     {
         public Visibility Visibility { get; set; }
-        public double Opacity { get; set; } = 1.0;
 
         public event KeyEventHandler KeyUp;
 
@@ -137,7 +136,7 @@ namespace System.Windows
 
 namespace System.Windows.Input
 {
-    public enum Key { None = 0, Enter = 3, A = 30 }
+    public enum Key { None = 0, Enter = 3 }
 
     public class KeyEventArgs : RoutedEventArgs
     {
@@ -222,7 +221,6 @@ namespace System.Windows.Controls
 
     public class Control : FrameworkElement
     {
-        public bool IsEnabled { get; set; } = true;
     }
 
     [ContentProperty("Content")]
@@ -354,7 +352,6 @@ namespace System.Windows.Controls
     {
         public IList Items { get; } = new List<object>();
         public IEnumerable ItemsSource { get; set; }
-        public DataTemplate ItemTemplate { get; set; }
 
         internal IList<object> Shown
         {

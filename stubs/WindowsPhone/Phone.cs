@@ -37,7 +37,6 @@ namespace System.Windows.Navigation
 
         public Uri Uri { get; private set; }
         public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     public sealed class NavigationContext
@@ -84,8 +83,6 @@ namespace Microsoft.Phone.Controls
         None = 0, Portrait = 1, Landscape = 2, PortraitUp = 5, PortraitDown = 9, LandscapeLeft = 18, LandscapeRight = 34
     }
 
-    public enum SupportedPageOrientation { Portrait = 1, Landscape = 2, PortraitOrLandscape = 3 }
-
     public class OrientationChangedEventArgs : EventArgs
     {
         public OrientationChangedEventArgs(PageOrientation orientation)
@@ -104,7 +101,6 @@ namespace Microsoft.Phone.Controls
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; internal set; }
         public PageOrientation Orientation { get; set; } = PageOrientation.Portrait;
-        public SupportedPageOrientation SupportedOrientations { get; set; }
 
         public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
         public event EventHandler<CancelEventArgs> BackKeyPress;
@@ -241,7 +237,6 @@ namespace Microsoft.Phone.Controls
     [ContentProperty("Items")]
     public class Pivot : Selector
     {
-        public object Title { get; set; }
     }
 
     public class NavigatingEventArgs : CancelEventArgs
@@ -264,7 +259,6 @@ namespace Microsoft.Phone.Controls
         private readonly List<Uri> _history = new List<Uri>();
         private string _markup = string.Empty;
 
-        public bool IsScriptEnabled { get; set; }
         public Uri Source { get; private set; }
 
         public event EventHandler<NavigatingEventArgs> Navigating;
@@ -359,7 +353,6 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        bool IsMenuEnabled { get; set; }
         IList Buttons { get; }
         IList MenuItems { get; }
     }
@@ -368,7 +361,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBar : IApplicationBar
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; } = true;
         public IList Buttons { get; } = new List<object>();
         public IList MenuItems { get; } = new List<object>();
     }
@@ -376,7 +368,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarMenuItem
     {
         public string Text { get; set; }
-        public bool IsEnabled { get; set; } = true;
 
         public event EventHandler Click;
 
