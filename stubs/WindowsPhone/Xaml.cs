@@ -93,30 +93,31 @@ namespace System.Windows.Markup
                     if (property == null)
                         continue;
                     foreach (var item in child.Elements())
-                    {
-                        object value = Create(item, component, names);
-                        object current = property.GetValue(target);
-                        if (current is ResourceDictionary)
-                            ((ResourceDictionary)current).Add((string)item.Attribute(X + "Key") ?? (string)item.Attribute(X + "Name"), value);
-                        else if (current is IList && !(value is IList))
-                            ((IList)current).Add(value);
-                        else
-                            property.SetValue(target, value);
-                    }
+                        Fill(target, property, item, component, names);
                 }
                 else
                 {
                     var content = type.GetCustomAttribute<ContentPropertyAttribute>(true);
                     if (content == null)
                         throw new XamlParseException(type.Name + " takes no content");
-                    var property = type.GetProperty(content.Name);
-                    object value = Create(child, component, names);
-                    if (property.GetValue(target) is IList)
-                        ((IList)property.GetValue(target)).Add(value);
-                    else
-                        property.SetValue(target, value);
+                    Fill(target, type.GetProperty(content.Name), child, component, names);
                 }
             }
+        }
+
+        /// <summary>
+        /// Creates the element and adds it to the property's resources or collection, or sets it.
+        /// </summary>
+        private static void Fill(object target, PropertyInfo property, XElement item, object component, Dictionary<string, object> names)
+        {
+            object value = Create(item, component, names);
+            object current = property.GetValue(target);
+            if (current is ResourceDictionary)
+                ((ResourceDictionary)current).Add((string)item.Attribute(X + "Key") ?? (string)item.Attribute(X + "Name"), value);
+            else if (current is IList && !(value is IList))
+                ((IList)current).Add(value);
+            else
+                property.SetValue(target, value);
         }
 
         private static object Create(XElement element, object component, Dictionary<string, object> names)
