@@ -258,6 +258,7 @@ namespace Microsoft.Phone.Controls
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private readonly List<Uri> _history = new List<Uri>();
         private string _markup = string.Empty;
+        private int _loads;
 
         public Uri Source { get; private set; }
 
@@ -271,6 +272,7 @@ namespace Microsoft.Phone.Controls
 
         private void Load(Uri uri, bool addToHistory)
         {
+            int load = ++_loads;
             if (Navigating != null)
                 Navigating(this, new NavigatingEventArgs(uri));
             Task.Run(async () =>
@@ -294,6 +296,9 @@ namespace Microsoft.Phone.Controls
                 }
                 Dispatcher.BeginInvoke(() =>
                 {
+                    // A load that a later one has superseded is dropped, as the phone's browser does.
+                    if (load != _loads)
+                        return;
                     Source = uri;
                     _markup = markup;
                     if (addToHistory)

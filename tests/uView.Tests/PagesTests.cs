@@ -133,7 +133,7 @@ namespace uView.Tests
             phone.WaitForList(4);
             phone.Tap("AddNewAppButton");
             var page = phone.Page<WebBrowser>();
-            phone.WaitFor(() => page.AddressTextBox.Text == site + "home");
+            phone.WaitFor(() => page.webBrowser.Source == new Uri(site + "home"));
             return page;
         }
 
