@@ -34,13 +34,15 @@ namespace UTorrentClient
         }
 
         /// <summary>
-        /// Truncated toward zero, so 999 of 1000 bytes gives 99; a zero FileSize gives NaN, which
-        /// does not convert to a meaningful int.
+        /// Truncated toward zero, so 999 of 1000 bytes gives 99; a zero-length file has nothing
+        /// left to download and gives 100.
         /// </summary>
         public int Percent
         {
             get
             {
+                if (FileSize == 0)
+                    return 100;
                 return (int)(((double)Downloaded /
                         (double)FileSize) * 100);
             }

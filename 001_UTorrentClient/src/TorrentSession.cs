@@ -69,6 +69,7 @@ namespace UTorrentClient
         private string _username;
         private string _password;
         private string _token;
+        private CookieContainer _cookies;
         
         private Timer _timer;
         
@@ -214,8 +215,9 @@ namespace UTorrentClient
                 return;
             }
 
-            // A cookie container is set on the token request so cookies it returns are kept.
-            _logonWebRequest.CookieContainer = new CookieContainer();
+            // A cookie container is set on the token request so the session cookie it returns is
+            // kept and sent again with every later call.
+            _logonWebRequest.CookieContainer = _cookies = new CookieContainer();
             _logonWebRequest.Headers[HttpRequestHeader.Authorization] =
                 "Basic " + Convert.ToBase64String(
                 Encoding.UTF8.GetBytes(_username + ":" + _password));
@@ -235,8 +237,8 @@ namespace UTorrentClient
 
             try
             {
-                var response = _logonWebRequest.EndGetResponse(ar);
-                var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                using var response = _logonWebRequest.EndGetResponse(ar);
+                using var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                 String text = reader.ReadToEnd();
 
                 // Takes the text inside the element whose id is token; with no match, Result
@@ -560,7 +562,7 @@ namespace UTorrentClient
         #region StartNewTorrent
         public void StartNewTorrent(Uri uri)
         {
-            CallUTorrent(String.Format("action=add-url&s={0}", uri.OriginalString));
+            CallUTorrent(String.Format("action=add-url&s={0}", Uri.EscapeDataString(uri.OriginalString)));
         }
 
         public void StartNewTorrent(Uri uri, string cookies)
@@ -568,7 +570,7 @@ namespace UTorrentClient
             // The server fetches the link itself; cookies are passed after ":COOKIE:" so it can
             // reach sites that need them.
             CallUTorrent(String.Format("action=add-url&s={0}:COOKIE:{1}", 
-                uri.OriginalString, cookies));
+                Uri.EscapeDataString(uri.OriginalString), Uri.EscapeDataString(cookies)));
         }
         #endregion
 
@@ -583,8 +585,8 @@ namespace UTorrentClient
         public void CallUTorrent( String request, 
                                   CallBackResponse callback )
         {
-            // Callers escape their own values (SetLabel escapes the label), so the request is sent
-            // as it is and no percent sign is encoded twice.
+            // Callers escape their own values (SetLabel escapes the label, StartNewTorrent the
+            // link), so the request is sent as it is and no percent sign is encoded twice.
             string fullAddress = "http://{0}:{1}/gui/?token={2}&{3}";
             string finalAddress =
                 string.Format(fullAddress, _host, _port, _token, request);
@@ -592,6 +594,7 @@ namespace UTorrentClient
             HttpWebRequest webRequest =
                 WebRequest.Create(finalAddress) as HttpWebRequest;
 
+            webRequest.CookieContainer = _cookies;
             webRequest.Headers[HttpRequestHeader.Authorization] =
                 "Basic " + Convert.ToBase64String(
                     Encoding.UTF8.GetBytes(_username + ":" + _password));
@@ -609,8 +612,8 @@ namespace UTorrentClient
                 HttpWebRequest webRequest = (HttpWebRequest)objs[0];
                 CallBackResponse cb = (CallBackResponse)objs[1];
 
-                var response = webRequest.EndGetResponse(r);
-                var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
+                using var response = webRequest.EndGetResponse(r);
+                using var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                 String text = reader.ReadToEnd();
 
                 if (cb != null)

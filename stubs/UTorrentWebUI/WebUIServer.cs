@@ -33,7 +33,8 @@ namespace UTorrentWebUI
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _credentials;
         private readonly List<Entry> _torrents = new List<Entry>();
-        private readonly HashSet<string> _tokens = new HashSet<string>();
+        // Each token is bound to the GUID cookie that was set with it.
+        private readonly Dictionary<string, string> _tokens = new Dictionary<string, string>();
         private readonly Dictionary<string, long> _caches = new Dictionary<string, long>();
         private readonly List<KeyValuePair<long, string>> _removed = new List<KeyValuePair<long, string>>();
         private long _version;
@@ -114,8 +115,9 @@ namespace UTorrentWebUI
                 }
                 else if (request.Url.AbsolutePath == "/gui/token.html")
                 {
-                    string token = Guid.NewGuid().ToString("N");
-                    lock (_tokens) _tokens.Add(token);
+                    string token = Guid.NewGuid().ToString("N"), guid = Guid.NewGuid().ToString("N");
+                    lock (_tokens) _tokens.Add(token, guid);
+                    response.AppendCookie(new Cookie("GUID", guid));
                     response.ContentType = "text/html";
                     reply = "<html><div id='token' style='display:none;'>" + token + "</div></html>";
                 }
@@ -123,8 +125,9 @@ namespace UTorrentWebUI
                 {
                     var query = ParseQuery(request.Url.Query);
                     string token = Value(query, "token");
+                    string guid;
                     bool known;
-                    lock (_tokens) known = token != null && _tokens.Contains(token);
+                    lock (_tokens) known = token != null && _tokens.TryGetValue(token, out guid) && request.Cookies["GUID"]?.Value == guid;
                     if (known)
                     {
                         response.ContentType = "text/plain";

@@ -143,7 +143,7 @@ namespace UTorrentClient.Tests
                     while (web.IsListening)
                     {
                         var c = web.GetContext();
-                        bool ok = c.Request.Headers["Cookie"] == "sid=42";
+                        bool ok = c.Request.Headers["Cookie"] == "sid=42" && c.Request.QueryString["key"] == "2";
                         c.Response.StatusCode = ok ? 200 : 403;
                         c.Response.ContentType = "application/x-bittorrent";
                         c.Response.OutputStream.Write(ok ? torrent : new byte[0]);
@@ -152,7 +152,8 @@ namespace UTorrentClient.Tests
                 });
                 s.WaitFor(() => s.Session.TorrentsAll.Count == 4);
 
-                var uri = new Uri("http://127.0.0.1:" + port + "/test.torrent");
+                // A link whose query has several parameters reaches the site whole.
+                var uri = new Uri("http://127.0.0.1:" + port + "/test.torrent?id=1&key=2");
                 s.Session.StartNewTorrent(uri);
                 s.Session.StartNewTorrent(uri, "sid=42");
                 s.WaitFor(() => s.Session.TorrentsAll.Count == 5);
