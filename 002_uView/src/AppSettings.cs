@@ -279,8 +279,8 @@ namespace uView
         {
             get
             {
-                // After the first read, the cached list is returned. Changes to its items or
-                // contents reach storage only when Save is next called.
+                // After the first read or a set, the cached list is returned. Changes to its items
+                // or contents reach storage only when Save is next called.
                 if(_favorites == null)
                 {
                     try
@@ -312,6 +312,7 @@ namespace uView
 
             set
             {
+                _favorites = value;
                 AddOrUpdateValue(FavoritesKey, value);
                 Save();
             }

@@ -47,14 +47,12 @@ namespace uView
             {
                 try
                 {
-                    // Host is parsed once and cached, so later changes to Url do not change it.
-                    if(_host == null)
-                        _host = new Uri(Url).Host;
+                    // Host is parsed from Url on each read, so an edited Url gives its new host.
+                    _host = new Uri(Url).Host;
                 }
                 catch
                 {
-                    // A null, relative or malformed Url gives an empty host. That empty value is
-                    // cached too, so parsing is never retried.
+                    // A null, relative or malformed Url gives an empty host.
                     _host = string.Empty;
                 }
 

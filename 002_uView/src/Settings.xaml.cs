@@ -125,10 +125,10 @@ void PortTextBox_TextChanged(object sender, TextChangedEventArgs e)
         // Value holder for TryParse
         short i = 0;
 
-        // A failed parse leaves i at 0, so empty or invalid text is treated as 0.
+        // A failed parse leaves i at 0, so empty or invalid text is treated as 0, as is no port.
         short.TryParse(PortTextBox.Text, out i);
         // Save the port
-        if(AppSettings.Port != i)
+        if((AppSettings.Port ?? 0) != i)
         {
           // Zero or negative is stored as null, meaning no port.
           if (i <= 0)

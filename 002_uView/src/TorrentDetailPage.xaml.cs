@@ -149,14 +149,18 @@ namespace uView
 
         void EditLabelMenuItem_Click(object sender, EventArgs e)
         {
-            // Unlike the menu handlers above, there is no null check here. This assumes _torrent
-            // was found in OnNavigatedTo.
-            this.NavigationService.Navigate(new Uri("/EditLabelPage.xaml?hash=" + _torrent.Hash, UriKind.Relative));
+            if (_torrent != null)
+            {
+                this.NavigationService.Navigate(new Uri("/EditLabelPage.xaml?hash=" + _torrent.Hash, UriKind.Relative));
+            }
         }
 
         void LabelButton_Click(object sender, RoutedEventArgs e)
         {
-            this.NavigationService.Navigate(new Uri("/EditLabelPage.xaml?hash=" + _torrent.Hash, UriKind.Relative));
+            if (_torrent != null)
+            {
+                this.NavigationService.Navigate(new Uri("/EditLabelPage.xaml?hash=" + _torrent.Hash, UriKind.Relative));
+            }
         }
 
 

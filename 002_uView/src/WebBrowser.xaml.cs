@@ -186,6 +186,11 @@ namespace uView
 
         private void webBrowser_Navigating(object sender, NavigatingEventArgs e)
         {
+            // Only http and https links can be probed; others, such as mail or script links, are
+            // left to the browser.
+            if (e.Uri.Scheme != Uri.UriSchemeHttp && e.Uri.Scheme != Uri.UriSchemeHttps)
+                return;
+
             ProgressBar.IsIndeterminate = true;
 
             // A separate request fetches the same URI only to read its content type. The browser's
@@ -345,7 +350,7 @@ namespace uView
         {
             string url = "/EditFavoritePage.xaml?isNew=true&name={0}&url={1}";
 
-            string uri = string.Format(url, GetTitle(), webBrowser.Source);
+            string uri = string.Format(url, Uri.EscapeDataString(GetTitle()), Uri.EscapeDataString(Convert.ToString(webBrowser.Source)));
 
             this.NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
@@ -378,7 +383,7 @@ namespace uView
         {
             string url = "/EditFavoritePage.xaml?isNew=true&name={0}&url={1}";
 
-            this.NavigationService.Navigate(new Uri(string.Format(url, GetTitle(), webBrowser.Source), UriKind.Relative));
+            this.NavigationService.Navigate(new Uri(string.Format(url, Uri.EscapeDataString(GetTitle()), Uri.EscapeDataString(Convert.ToString(webBrowser.Source))), UriKind.Relative));
         }
 
         private void FavoritesMenuItem_Click(object sender, EventArgs e)

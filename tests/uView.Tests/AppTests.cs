@@ -126,6 +126,12 @@ namespace uView.Tests
                 Phone.Restart(folder);
                 Assert.Equal(favorites, AppSettings.Favorites.Select(f => f.Id + f.Name + f.Url));
                 Assert.Equal(new object[] { "myhost", (short?)8080, false }, new object[] { AppSettings.Host, AppSettings.Port, AppSettings.HaveConnectedWithCurrentSettings });
+
+                // A list set after a read is the one read back, in this run and the next.
+                AppSettings.Favorites = new System.Collections.ObjectModel.ObservableCollection<Favorite> { new Favorite { Name = "Only" } };
+                Assert.Equal("Only", AppSettings.Favorites.Single().Name);
+                Phone.Restart(folder);
+                Assert.Equal("Only", AppSettings.Favorites.Single().Name);
             });
             var saved = JObject.Parse(File.ReadAllText(Path.Combine(folder, "settings.json")));
             Assert.StartsWith("System.Int16", (string)saved["Port"]["type"]);

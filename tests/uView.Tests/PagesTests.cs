@@ -54,6 +54,13 @@ namespace uView.Tests
 
                 phone.Tap("LabelButton");
                 Assert.Equal("DDD", phone.Page<EditLabelPage>().NavigationContext.QueryString["hash"]);
+
+                // With no torrent the label actions do nothing.
+                Phone.Run(() => phone.App.RootFrame.Navigate(new Uri("/TorrentDetailPage.xaml", UriKind.Relative)));
+                var empty = phone.Page<TorrentDetailPage>();
+                phone.Tap("LabelButton");
+                phone.Tap("EditLabelMenuItem");
+                Assert.Same(empty, phone.Page<TorrentDetailPage>());
             }
         }
 
@@ -103,7 +110,7 @@ namespace uView.Tests
                 while (site.IsListening)
                 {
                     var c = site.GetContext();
-                    byte[] body = Encoding.ASCII.GetBytes("<html><head><title>" + c.Request.Url.AbsolutePath.Trim('/') + " page</title></head></html>");
+                    byte[] body = Encoding.ASCII.GetBytes("<html><head><title>" + c.Request.Url.AbsolutePath.Trim('/') + " page & co</title></head></html>");
                     c.Response.ContentType = "text/html";
                     if (c.Request.Url.AbsolutePath == "/file.torrent")
                     {
@@ -155,6 +162,7 @@ namespace uView.Tests
             using (var phone = new Phone())
             {
                 var page = OpenBrowser(phone, site);
+                Phone.Run(() => page.webBrowser.Navigate(new Uri("mailto:someone@example.com")));
                 Go(phone, page, "127.0.0.1:" + port + "/second");
                 phone.WaitFor(() => page.AddressTextBox.Text == site + "second");
                 Phone.Run(() => phone.App.RootFrame.PressBackKey());
@@ -163,7 +171,7 @@ namespace uView.Tests
 
                 phone.Tap("AddFavouriteAppButton");
                 var edit = phone.Page<EditFavorite>();
-                Assert.Equal(new[] { "new favorite", "home page", site + "home" }, new[] { edit.PageTitle.Text, edit.NameText.Text, edit.UrlText.Text });
+                Assert.Equal(new[] { "new favorite", "home page & co", site + "home" }, new[] { edit.PageTitle.Text, edit.NameText.Text, edit.UrlText.Text });
                 Phone.Run(() =>
                 {
                     edit.NameText.PressKey(Key.Enter);
@@ -172,12 +180,12 @@ namespace uView.Tests
                 });
                 phone.Tap("ConfirmAppButton");
                 phone.Page<WebBrowser>();
-                Assert.Equal(new[] { "home page" }, AppSettings.Favorites.Where(f => f.IsHomePage).Select(f => f.Name));
+                Assert.Equal(new[] { "home page & co" }, AppSettings.Favorites.Where(f => f.IsHomePage).Select(f => f.Name));
 
                 // The favorites list, sorted; a tap opens the favorite in the browser.
                 phone.Tap("FavoritesAppButton");
                 var list = phone.Page<FavoritesListPage>();
-                Assert.Equal(new[] { "Alpha", "home page", "Zeta" }, list.FavoritesListBox.ItemsSource.Cast<Favorite>().Select(f => f.Name));
+                Assert.Equal(new[] { "Alpha", "home page & co", "Zeta" }, list.FavoritesListBox.ItemsSource.Cast<Favorite>().Select(f => f.Name));
                 Phone.Run(() => list.FavoritesListBox.SelectedIndex = 0);
                 phone.WaitFor(() => page.AddressTextBox.Text == site + "second");
 
@@ -190,7 +198,7 @@ namespace uView.Tests
                 Assert.Equal("Omega", phone.Page<FavoritesListPage>().FavoritesListBox.ItemsSource.Cast<Favorite>().Last().Name);
                 Phone.Run(() => phone.Page<FavoritesListPage>().FavoritesListBox.SelectedIndex = 0);
                 phone.Tap("DeleteAppButton");
-                Assert.Equal(new[] { "home page", "Omega" }, phone.Page<FavoritesListPage>().FavoritesListBox.ItemsSource.Cast<Favorite>().Select(f => f.Name));
+                Assert.Equal(new[] { "home page & co", "Omega" }, phone.Page<FavoritesListPage>().FavoritesListBox.ItemsSource.Cast<Favorite>().Select(f => f.Name));
             }
         }
 
