@@ -284,11 +284,7 @@ namespace UTorrentClient
             new PropertyMetadata(0.0M) 
         );
 
-        /// <summary>
-        /// The field name is misspelled, but the registered property name DisplayRemaining is what
-        /// bindings use.
-        /// </summary>
-        public static readonly DependencyProperty DisplayRemainingPropertry = 
+        public static readonly DependencyProperty DisplayRemainingProperty = 
         DependencyProperty.Register(
             "DisplayRemaining",
             typeof(string),
@@ -394,8 +390,8 @@ namespace UTorrentClient
 
         public string DisplayRemaining
         {
-            get { return (string)GetValue(DisplayRemainingPropertry); }
-            set { SetValue(DisplayRemainingPropertry, value); }
+            get { return (string)GetValue(DisplayRemainingProperty); }
+            set { SetValue(DisplayRemainingProperty, value); }
         }
 
         public decimal DisplayAvailability
@@ -470,10 +466,9 @@ namespace UTorrentClient
 
             // Progress is in tenths of a percent, so 1000 means fully downloaded.
             bool completed = (Progress >= 1000);
-            // The flag tested here is Queued, so a torrent counts as forced when the Queued bit is
-            // clear and as not forced when it is set. In the Started branch, Queued set yields the
-            // plain Seeding or Downloading and Queued clear yields the Forced variants.
-            bool forced = ((tempStatus & TorrentStatus.Queued) > 0);
+            // In the Started branch, Queued set yields the plain Seeding or Downloading and Queued
+            // clear yields the Forced variants.
+            bool queued = ((tempStatus & TorrentStatus.Queued) > 0);
 
             // The order of these checks sets precedence: Paused outranks Started, Started outranks
             // Checking, and Checking outranks Error. A torrent with both Paused and Started set
@@ -483,12 +478,12 @@ namespace UTorrentClient
             {
                 if (completed)
                 {
-                    if (forced) { displayStatus = DisplayTorrentStatus.Seeding; }
+                    if (queued) { displayStatus = DisplayTorrentStatus.Seeding; }
                     else { displayStatus = DisplayTorrentStatus.SeedingForced; }
                 }
                 else
                 {
-                    if (forced) { displayStatus = DisplayTorrentStatus.Downloading; }
+                    if (queued) { displayStatus = DisplayTorrentStatus.Downloading; }
                     else { displayStatus = DisplayTorrentStatus.DownloadingForced; }
                 }
             }
@@ -496,7 +491,7 @@ namespace UTorrentClient
             else if ((tempStatus & TorrentStatus.Error) > 0) { displayStatus = DisplayTorrentStatus.Error; }
             else
             {
-                if (forced)
+                if (queued)
                 {
                     if (completed) { displayStatus = DisplayTorrentStatus.QueuedSeed; }
                     else { displayStatus = DisplayTorrentStatus.QueuedDownload; }

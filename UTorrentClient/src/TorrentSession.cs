@@ -123,7 +123,7 @@ namespace UTorrentClient
         #region Public Methods
         #region Constructor
         private String _lastCache = String.Empty;
-        private int _diconnectedCount;
+        private int _disconnectedCount;
 
         public TorrentSession()
         {
@@ -150,10 +150,10 @@ namespace UTorrentClient
         {
             if (ConnectionStatus == ConnectionStatus.Connected)
             {
-                _diconnectedCount = 0;
+                _disconnectedCount = 0;
                 UpdateLists();
             }
-            else if (_diconnectedCount > 5)
+            else if (_disconnectedCount > 5)
             {
                 //Try open connection again
                 Logon();
@@ -161,7 +161,7 @@ namespace UTorrentClient
             else
             {
                 UpdateLists();
-                _diconnectedCount++;
+                _disconnectedCount++;
             }
         }
 
