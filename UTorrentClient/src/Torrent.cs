@@ -568,7 +568,7 @@ namespace UTorrentClient
             {
                 // The files value is read as an array whose element 1 holds the file rows. Each
                 // row is wrapped as a TorrentFile owned by this torrent.
-                JavaScriptArray torrentFiles = (JavaScriptArray)((JavaScriptArray)((JavaScriptObject)r)["files"])[1];
+                JavaScriptArray torrentFiles = (JavaScriptArray)((JavaScriptArray)r["files"])[1];
                 for (int i = 0; i < torrentFiles.Count; i++)
                 {
                     _files.Add(new TorrentFile((JavaScriptArray)torrentFiles[i], this));

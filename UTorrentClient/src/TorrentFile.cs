@@ -52,7 +52,7 @@ namespace UTorrentClient
         {
             // JSON numbers arrive as Int64, so they are unboxed as Int64 before narrowing to the
             // enum.
-            get { return (TorrentFilePriority)(int)((Int64)_file[3]); }
+            get { return (TorrentFilePriority)(Int64)_file[3]; }
         }
 
         #region Formatted Properties
