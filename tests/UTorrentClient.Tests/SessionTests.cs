@@ -9,7 +9,8 @@ using Xunit;
 namespace UTorrentClient.Tests
 {
     /// <summary>
-    /// The library's jobs, through TorrentSession and Torrent against the web interface stand-in.
+    /// The library's public calls, through TorrentSession and Torrent against the web interface
+    /// stand-in.
     /// </summary>
     public class SessionTests
     {

@@ -2,15 +2,16 @@ using System;
 using Newtonsoft.Json;
 using UTorrentClient;
 using Xunit;
+using static UTorrentClient.TorrentStatus;
 
 namespace UTorrentClient.Tests
 {
     public class TorrentRowTests
     {
-        private static Torrent Row(long status, long progress)
+        private static Torrent Row(TorrentStatus status, long progress)
         {
             var row = (JavaScriptArray)JavaScriptConvert.DeserializeObject(
-                "[\"H\", " + status + ", \"n\", 1, " + progress + ", 0, 0, 0, 0, 0, -1, \"\", 0, 0, 0, 0, 0, 1, 0]");
+                "[\"H\", " + (long)status + ", \"n\", 1, " + progress + ", 0, 0, 0, 0, 0, -1, \"\", 0, 0, 0, 0, 0, 1, 0]");
             return new Torrent(row, null);
         }
 
@@ -29,18 +30,18 @@ namespace UTorrentClient.Tests
         }
 
         [Theory]
-        [InlineData(1 | 32 | 64, 500, DisplayTorrentStatus.Paused)]
-        [InlineData(1 | 64, 500, DisplayTorrentStatus.Downloading)]
-        [InlineData(1, 500, DisplayTorrentStatus.DownloadingForced)]
-        [InlineData(1 | 64, 1000, DisplayTorrentStatus.Seeding)]
-        [InlineData(1, 1000, DisplayTorrentStatus.SeedingForced)]
-        [InlineData(2 | 16, 500, DisplayTorrentStatus.Checking)]
-        [InlineData(16, 500, DisplayTorrentStatus.Error)]
-        [InlineData(64, 500, DisplayTorrentStatus.QueuedDownload)]
-        [InlineData(64, 1000, DisplayTorrentStatus.QueuedSeed)]
-        [InlineData(8, 1000, DisplayTorrentStatus.Finished)]
-        [InlineData(8, 999, DisplayTorrentStatus.Stopped)]
-        public void StatusFlagsGiveOneDisplayStatus(long status, long progress, DisplayTorrentStatus expected)
+        [InlineData(Started | Paused | Queued, 500, DisplayTorrentStatus.Paused)]
+        [InlineData(Started | Queued, 500, DisplayTorrentStatus.Downloading)]
+        [InlineData(Started, 500, DisplayTorrentStatus.DownloadingForced)]
+        [InlineData(Started | Queued, 1000, DisplayTorrentStatus.Seeding)]
+        [InlineData(Started, 1000, DisplayTorrentStatus.SeedingForced)]
+        [InlineData(Checking | Error, 500, DisplayTorrentStatus.Checking)]
+        [InlineData(Error, 500, DisplayTorrentStatus.Error)]
+        [InlineData(Queued, 500, DisplayTorrentStatus.QueuedDownload)]
+        [InlineData(Queued, 1000, DisplayTorrentStatus.QueuedSeed)]
+        [InlineData(Checked, 1000, DisplayTorrentStatus.Finished)]
+        [InlineData(Checked, 999, DisplayTorrentStatus.Stopped)]
+        public void StatusFlagsGiveOneDisplayStatus(TorrentStatus status, long progress, DisplayTorrentStatus expected)
         {
             Assert.Equal(expected, Row(status, progress).DisplayStatus);
         }

@@ -6,8 +6,10 @@ using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Phone.Controls;
+using UTorrentClient;
 using UTorrentClient.Tests;
 using Xunit;
+using static UTorrentClient.TorrentStatus;
 
 namespace uView.Tests
 {
@@ -16,9 +18,9 @@ namespace uView.Tests
     /// </summary>
     public class PagesTests
     {
-        private static long Status(Phone phone, string hash)
+        private static TorrentStatus Status(Phone phone, string hash)
         {
-            return (long)phone.Web.Server.Rows.Single(r => (string)r[0] == hash)[1];
+            return (TorrentStatus)(long)phone.Web.Server.Rows.Single(r => (string)r[0] == hash)[1];
         }
 
         private static TorrentDetailPage OpenDetail(Phone phone, string hash)
@@ -35,13 +37,13 @@ namespace uView.Tests
             {
                 var page = OpenDetail(phone, "DDD");
                 phone.Tap("StartMenuItem");
-                phone.WaitFor(() => Status(phone, "DDD") == (136 | 1 | 64));
+                phone.WaitFor(() => Status(phone, "DDD") == (Checked | Loaded | Started | Queued));
                 phone.Tap("ForceStartMenuItem");
-                phone.WaitFor(() => Status(phone, "DDD") == (136 | 1));
+                phone.WaitFor(() => Status(phone, "DDD") == (Checked | Loaded | Started));
                 phone.Tap("PauseMenuItem");
-                phone.WaitFor(() => Status(phone, "DDD") == (136 | 1 | 32));
+                phone.WaitFor(() => Status(phone, "DDD") == (Checked | Loaded | Started | Paused));
                 phone.Tap("StopMenuItem");
-                phone.WaitFor(() => Status(phone, "DDD") == 136);
+                phone.WaitFor(() => Status(phone, "DDD") == (Checked | Loaded));
                 phone.Tap("QueueUpMenuItem");
                 phone.WaitFor(() => (long)phone.Web.Server.Rows[3][17] == 2);
                 phone.Tap("QueueDownMenuItem");
