@@ -20,7 +20,7 @@ namespace uView
         /// This is null when the query has no "name" key, because TryGetValue overwrites the
         /// initial value.
         /// </summary>
-        string Name
+        string QueryName
         {
             get
             {
@@ -88,7 +88,7 @@ namespace uView
             // This lets another page prefill a new favorite.
             if (this.Favorite == null)
             {
-                this.NameText.Text = this.Name;
+                this.NameText.Text = this.QueryName;
                 this.UrlText.Text = this.URL;
                 this.PageTitle.Text = "new favorite";
                 this.HomePageCheckBox.IsChecked = false;
