@@ -49,8 +49,10 @@ namespace uView.Tests
             using (var phone = new Phone())
             {
                 phone.WaitFor(() => AppSettings.HaveConnectedWithCurrentSettings);
+                // A new session, so no poll of the old one that fails late can change its state.
                 phone.Web.Server.Dispose();
-                Phone.Run(() => App.TorrentSession.Logon());
+                Phone.Run(() => Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseDeactivated());
+                Phone.Run(() => Microsoft.Phone.Shell.PhoneApplicationService.Current.RaiseActivated());
                 phone.WaitFor(() => phone.Shown.Contains(Offline));
             }
         }
