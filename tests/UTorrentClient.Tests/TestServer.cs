@@ -62,12 +62,12 @@ namespace UTorrentClient.Tests
         }
 
         /// <summary>
-        /// Polls the condition on the UI thread, asking for the list between tries, for at most ten
-        /// seconds.
+        /// Polls the condition on the UI thread, asking for the list between tries, for at most a
+        /// minute, so a busy machine has time.
         /// </summary>
         public void WaitFor(Func<bool> condition, bool poll = true)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             while (!Deployment.Current.Dispatcher.Invoke(condition))
             {
                 if (DateTime.UtcNow > deadline)

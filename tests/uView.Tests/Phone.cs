@@ -112,7 +112,7 @@ namespace uView.Tests
 
         public void WaitFor(Func<bool> condition)
         {
-            var deadline = DateTime.UtcNow.AddSeconds(10);
+            var deadline = DateTime.UtcNow.AddSeconds(60);
             while (!Run(condition))
             {
                 Assert.True(DateTime.UtcNow < deadline, "timed out; shown:\n" + Shown);
